@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Win32;
 using Xunit;
 
@@ -41,6 +42,29 @@ sealed class RegistryScope : IDisposable
     public RegistryScope Lm(string path, string name, string value)
     {
         return Set(Registry.LocalMachine, path, name, value);
+    }
+
+    /// <summary>Deletes a key tree for the test and puts it back on Dispose.</summary>
+    public RegistryScope Hide(RegistryKey root, string path)
+    {
+        undo.Add(Saved(root, path));
+        root.DeleteSubKeyTree(path, false);
+        return this;
+    }
+
+    static Action Saved(RegistryKey root, string path)
+    {
+        using (RegistryKey key = root.OpenSubKey(path))
+        {
+            if (key == null) return () => { };
+            var values = key.GetValueNames().ToDictionary(n => n, n => key.GetValue(n));
+            var subkeys = key.GetSubKeyNames().Select(s => Saved(root, path + "\\" + s)).ToList();
+            return () =>
+            {
+                using (RegistryKey k = root.CreateSubKey(path)) foreach (var v in values) k.SetValue(v.Key, v.Value);
+                subkeys.ForEach(restore => restore());
+            };
+        }
     }
 
     public void Dispose()
