@@ -1,0 +1,48 @@
+// Stand-in for the OPOS constants type library (OposConstants.dll): the values of the UnifiedPOS
+// tables that the test program uses.
+namespace OPOSCONSTANTSLib
+{
+    public enum OPOS_Constants
+    {
+        OPOS_SUCCESS = 0,
+        OPOS_E_CLOSED = 101,
+        OPOS_E_CLAIMED = 102,
+        OPOS_E_NOTCLAIMED = 103,
+        OPOS_E_NOSERVICE = 104,
+        OPOS_E_DISABLED = 105,
+        OPOS_E_ILLEGAL = 106,
+        OPOS_E_NOHARDWARE = 107,
+        OPOS_E_OFFLINE = 108,
+        OPOS_E_NOEXIST = 109,
+        OPOS_E_EXISTS = 110,
+        OPOS_E_FAILURE = 111,
+        OPOS_E_TIMEOUT = 112,
+        OPOS_E_BUSY = 113,
+    }
+
+    public enum OPOSScannerConstants
+    {
+        SCAN_SDT_UNKNOWN = 0,
+        SCAN_SDT_UPCA = 101, SCAN_SDT_UPCE = 102, SCAN_SDT_JAN8 = 103, SCAN_SDT_JAN13 = 104,
+        SCAN_SDT_TF = 105, SCAN_SDT_ITF = 106, SCAN_SDT_Codabar = 107, SCAN_SDT_Code39 = 108,
+        SCAN_SDT_Code93 = 109, SCAN_SDT_Code128 = 110,
+        SCAN_SDT_UPCA_S = 111, SCAN_SDT_UPCE_S = 112, SCAN_SDT_UPCD1 = 113, SCAN_SDT_UPCD2 = 114,
+        SCAN_SDT_UPCD3 = 115, SCAN_SDT_UPCD4 = 116, SCAN_SDT_UPCD5 = 117, SCAN_SDT_EAN8_S = 118,
+        SCAN_SDT_EAN13_S = 119, SCAN_SDT_EAN128 = 120, SCAN_SDT_OCRA = 121, SCAN_SDT_OCRB = 122,
+        SCAN_SDT_RSS14 = 131, SCAN_SDT_RSS_EXPANDED = 132, SCAN_SDT_ITF_CK = 133,
+        SCAN_SDT_GS1DATABAR_TYPE2 = 134, SCAN_SDT_AMES = 135, SCAN_SDT_TFMAT = 136,
+        SCAN_SDT_Code39_CK = 137, SCAN_SDT_Code32 = 138, SCAN_SDT_CodeCIP = 139,
+        SCAN_SDT_TRIOPTIC39 = 140, SCAN_SDT_ISBT128 = 141, SCAN_SDT_Code11 = 142, SCAN_SDT_MSI = 143,
+        SCAN_SDT_PLESSEY = 144, SCAN_SDT_TELEPEN = 145, SCAN_SDT_CCA = 151, SCAN_SDT_CCB = 152,
+        SCAN_SDT_CCC = 153, SCAN_SDT_TLC39 = 154,
+        SCAN_SDT_PDF417 = 201, SCAN_SDT_MAXICODE = 202, SCAN_SDT_DATAMATRIX = 203, SCAN_SDT_QRCODE = 204,
+        SCAN_SDT_UQRCODE = 205, SCAN_SDT_AZTEC = 206, SCAN_SDT_UPDF417 = 207, SCAN_SDT_GS1DATAMATRIX = 208,
+        SCAN_SDT_GS1QRCODE = 209, SCAN_SDT_Code49 = 210, SCAN_SDT_Code16k = 211, SCAN_SDT_CodablockA = 212,
+        SCAN_SDT_CodablockF = 213, SCAN_SDT_Codablock256 = 214, SCAN_SDT_HANXIN = 215,
+        SCAN_SDT_AusPost = 301, SCAN_SDT_CanPost = 302, SCAN_SDT_ChinaPost = 303, SCAN_SDT_DutchKix = 304,
+        SCAN_SDT_InfoMail = 305, SCAN_SDT_JapanPost = 306, SCAN_SDT_KoreanPost = 307,
+        SCAN_SDT_SwedenPost = 308, SCAN_SDT_UkPost = 309, SCAN_SDT_UsIntelligent = 310,
+        SCAN_SDT_UsPlanet = 311, SCAN_SDT_PostNet = 312,
+        SCAN_SDT_OTHER = 501,
+    }
+}
