@@ -14,6 +14,7 @@ public class DualTestTests : IDisposable
     readonly string dir = Path.Combine(Path.GetTempPath(), "dualtest-" + Guid.NewGuid().ToString("N"));
     readonly string dll = typeof(OPOSScanner).Assembly.Location;
     readonly RegistryScope reg = new RegistryScope();
+    readonly string verify;
     DualTest2.DualTest form;
 
     public DualTestTests()
@@ -24,6 +25,7 @@ public class DualTestTests : IDisposable
         Environment.SetEnvironmentVariable("SERVICEOPOS_LOG", Path.Combine(dir, "service.log"));
         Register("Scanner", "Front");
         Register("Scale", "Deli");
+        reg.Lm(@"SOFTWARE\VELRARA\DL_OPOS_Service", "VerifyLabelPath", verify = Path.Combine(dir, "verify.txt"));
     }
 
     public void Dispose()
@@ -84,9 +86,10 @@ public class DualTestTests : IDisposable
 
     string[] Scan(params string[] lines)
     {
-        File.AppendAllLines(Path.Combine(dir, "scan.txt"), lines);
         ListBox list = Find<ListBox>("ScanList");
-        Assert.True(Pump(() => list.Items.Count == lines.Length));
+        int count = list.Items.Count + lines.Length;
+        File.AppendAllLines(Path.Combine(dir, "scan.txt"), lines);
+        Assert.True(Pump(() => list.Items.Count == count));
         return list.Items.Cast<string>().ToArray();
     }
 
@@ -109,10 +112,7 @@ public class DualTestTests : IDisposable
         OpenScanner("Front");
         Assert.Equal(new[] { "EAN13 | JAN13: 4006381333931" }, Scan("104 4006381333931"));
         Find<CheckBox>("China711").Checked = true;
-        File.AppendAllLines(Path.Combine(dir, "scan.txt"), new[] { "104 4901234567894", "999 X1" });
-        Assert.True(Pump(() => Find<ListBox>("ScanList").Items.Count == 3));
-        Assert.Equal(new[] { "UPCA | EAN13: 4901234567894", "UNKNOWN: X1" },
-                     Find<ListBox>("ScanList").Items.Cast<string>().Skip(1));
+        Assert.Equal(new[] { "UPCA | EAN13: 4901234567894", "UNKNOWN: X1" }, Scan("104 4901234567894", "999 X1").Skip(1));
     }
 
     [Fact]
@@ -145,31 +145,30 @@ public class DualTestTests : IDisposable
         Assert.Equal("Close: OPOS_SUCCESS", Text("Status"));
     }
 
-    string Verified(params string[] lines)
+    [Fact]
+    public void VerifyShowsEachScannedLabel()
     {
-        string path = Path.Combine(dir, "verify.txt");
-        reg.Lm(@"SOFTWARE\VELRARA\DL_OPOS_Service", "VerifyLabelPath", path);
-        File.WriteAllLines(path, lines);
         OpenScanner("Front");
         Find<CheckBox>("Verify").Checked = true;
-        Scan("101 012345678905");
-        Assert.False(File.Exists(path));
-        Form dialog = form.OwnedForms.Single();
-        Assert.True(dialog.Visible);
-        return dialog.Controls["LabelData"].Text;
+        foreach (string label in new[] { "012345678905", "96385074" })
+        {
+            Scan("101 " + label);
+            Assert.False(File.Exists(verify));
+            Form dialog = form.OwnedForms.Single(owned => owned.Visible);
+            Assert.Equal(string.Concat(Enumerable.Repeat(label + "\r\n", 4)), dialog.Controls["LabelData"].Text);
+        }
     }
 
     [Fact]
-    public void VerifyShowsTheLabelData()
+    public void VerifySkipsOtherLinesAndNeedsFourKeys()
     {
-        Assert.Equal("012345678905\r\n12345678905\r\n]E0012345678905\r\n\r\n",
-                     Verified("PropSD:12345678905", "OutSD:012345678905", "OutSDL:]E0012345678905", "Other:x", "no colon"));
-    }
-
-    [Fact]
-    public void VerifyNeedsFourKeys()
-    {
-        Assert.Equal("", Verified("OutSD:1", "PropSD:2", "OutSDL:3"));
+        var dialog = new DualTest2.VerifyDataDialog();
+        File.WriteAllLines(verify, new[] { "PropSD:2", "OutSD:1", "OutSDL:3", "Other:x", "no colon" });
+        dialog.LabelDataUpdate();
+        Assert.Equal("1\r\n2\r\n3\r\n\r\n", dialog.Controls["LabelData"].Text);
+        File.WriteAllLines(verify, new[] { "OutSD:1", "PropSD:2", "OutSDL:3" });
+        dialog.LabelDataUpdate();
+        Assert.Equal("", dialog.Controls["LabelData"].Text);
     }
 
     [Fact]
@@ -177,7 +176,6 @@ public class DualTestTests : IDisposable
     {
         OpenScanner("Front");
         Scan("103 96385074");
-        Assert.True(Pump(() => File.ReadAllText(Path.Combine(dir, "service.log")).Contains("VAR ScanDataLabel: 96385074")));
         string[] log = File.ReadAllLines(Path.Combine(dir, "service.log"));
         Assert.Equal(new[] { "TEST Open Scanner Front", "TEST  Open: OPOS_SUCCESS", "TEST  ClaimDevice: OPOS_SUCCESS",
                              "TEST  DeviceEnabled: OPOS_SUCCESS", "TEST  DecodeData: OPOS_SUCCESS",

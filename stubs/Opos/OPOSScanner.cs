@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using OposStub;
 
 // Stand-in for the OPOS scanner control object (OPOSScanner.ocx). Labels come from the text file
 // named by OPOS_SCANNER_INPUT, one "<ScanDataType> <label>" per line: while the device is enabled
-// with DataEventEnabled, a timer on the UI thread delivers the next line not yet delivered.
+// with DataEventEnabled, a timer on the UI thread delivers the next line not yet delivered. As the
+// OPOS service does, it first writes each label to the file that
+// HKLM\SOFTWARE\VELRARA\DL_OPOS_Service\VerifyLabelPath names, when that value is set.
 namespace OposScanner_CCO
 {
     public delegate void _IOPOSScannerEvents_DataEventEventHandler(int Status);
@@ -59,6 +62,10 @@ namespace OposScanner_CCO
             this.ScanDataLabel = fields.Length > 1 ? fields[1] : string.Empty;
             this.ScanData = this.ScanDataLabel;
             this.dataEventEnabled = false;
+            string verifyPath = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\VELRARA\DL_OPOS_Service", "VerifyLabelPath", null) as string;
+            if (!string.IsNullOrEmpty(verifyPath))
+                File.WriteAllLines(verifyPath, new[] { "OutSD:" + this.ScanData, "PropSD:" + this.ScanData,
+                                                       "OutSDL:" + this.ScanDataLabel, "PropSDL:" + this.ScanDataLabel });
             if (this.DataEvent != null)
                 this.DataEvent(0);
         }
