@@ -80,13 +80,15 @@ public class GalvoZoTests : IDisposable
         Directory.CreateDirectory(Path.Combine(dir, "Configuration"));
         Write(Path.Combine("Configuration", "properties.json"),
             "{\"Models\":[{\"link\":\"x\",\"Patterns\":[\"^98\\\\d0\",\"i$\"]},{\"Patterns\":[\"^1500\"]}]}");
-        using (new RegistryScope().Lm(Service, "AppFolder", dir + "/").Lm(Velrara, "json_properties", null))
+        using (var reg = new RegistryScope().Lm(Service, "AppFolder", dir + "/").Lm(Velrara, "json_properties", null))
         {
             string folder = config.ConfigrationFolder();
             Assert.True(config.IsSupportedModel(folder, "9800"));
             Assert.True(config.IsSupportedModel(folder, "QD2430i"));
             Assert.False(config.IsSupportedModel(folder, "1500"));
             Assert.False(config.IsSupportedModel(folder, "2300"));
+            reg.Lm(Service, "AppFolder", " ");
+            Assert.False(config.IsSupportedModel(config.ConfigrationFolder(), "9800"));
         }
     }
 

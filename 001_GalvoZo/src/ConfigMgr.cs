@@ -26,7 +26,7 @@ namespace GalvoZo
 
         /// <summary>
         /// A registry value that is empty or starts with "/" falls back to properties.json in the
-        /// configuration folder.
+        /// configuration folder, or to null when there is no configuration folder.
         /// </summary>
         public string PropertiesPath()
         {
@@ -35,7 +35,7 @@ namespace GalvoZo
 
             string sysPath = HKLMRegistry.StringGet(@"SOFTWARE\VELRARA\json_properties", string.Empty).Trim();
             if (sysPath == string.Empty || sysPath.StartsWith("/"))
-                path = Path.Combine(configFolder, "properties.json");
+                path = configFolder == null ? null : Path.Combine(configFolder, "properties.json");
             else
                 path = sysPath;
 

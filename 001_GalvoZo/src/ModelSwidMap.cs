@@ -64,10 +64,10 @@ namespace GalvoZo
                     string softwareID = jsonProperty.Value.ToString();
 
                     modelSwidMapping[modelName] = softwareID;
-                    // The reverse map stores the software ID text as loaded, and a duplicate ID
-                    // keeps the last model. Lookups that go through SoftwareIdFormat match only
-                    // keys that are already 4-digit upper-case hex.
-                    swidModelMapping[softwareID] = modelName;
+                    // The reverse map stores a hex software ID in the SoftwareIdFormat form that
+                    // lookups use, any other text as loaded, and a duplicate ID keeps the last model.
+                    string swidKey = SoftwareIdFormat(softwareID);
+                    swidModelMapping[swidKey == string.Empty ? softwareID : swidKey] = modelName;
                 }
             }
             catch (Exception ex)
