@@ -166,6 +166,8 @@ public class DualTestTests : IDisposable
         File.WriteAllLines(verify, new[] { "PropSD:2", "OutSD:1", "OutSDL:3", "Other:x", "no colon" });
         dialog.LabelDataUpdate();
         Assert.Equal("1\r\n2\r\n3\r\n\r\n", dialog.Controls["LabelData"].Text);
+        dialog.LabelDataUpdate();
+        Assert.Equal("", dialog.Controls["LabelData"].Text);
         File.WriteAllLines(verify, new[] { "OutSD:1", "PropSD:2", "OutSDL:3" });
         dialog.LabelDataUpdate();
         Assert.Equal("", dialog.Controls["LabelData"].Text);
@@ -192,6 +194,17 @@ public class DualTestTests : IDisposable
            .Set(Registry.ClassesRoot, @"CLSID\{00000000-0000-0000-0000-00000000AB01}\InprocServer32", "", file);
         OpenScanner("Front");
         Assert.Equal("Resource type not found", Text("Status"));
+    }
+
+    [Fact]
+    public void ControlClassWithoutClsidShowsBlankFields()
+    {
+        reg.Set(Registry.ClassesRoot, @"OPOS.Scanner\CLSID", "", null);
+        OpenScanner("Front");
+        Assert.Equal("DataEventEnabled: OPOS_SUCCESS", Text("Status"));
+        Assert.Equal("ObjectClass:     \nObjectDescription: OPOS Scanner control object stand-in\n" +
+                     "ObjectVersion:     1.14.0\nObjectDLLVersion:  \nObjectCopyright:   ", Text("ControlObjectInfo"));
+        Assert.Contains("OPOS Scanner service object stand-in", Text("ServiceObjectInfo"));
     }
 
     [Fact]

@@ -139,7 +139,7 @@ namespace DualTest2
                 // Convert object information to strings
                 string oleFileName = OLEFileName(controlObjectClass);
                 // VersionInfoGet throws Win32Exception when the file has no version data. Nothing
-                // here catches it, so it reaches the caller.
+                // here catches it, so it reaches the caller. With no file name, the fields are blank.
                 Dictionary<string, string> oleVersion = VersionInfoGet(oleFileName, "FileVersion", "LegalCopyright");
                 // The version is packed as major*1000000 + minor*1000 + build, so 1014002 gives
                 // "1.14.2".
@@ -229,11 +229,15 @@ namespace DualTest2
         /// <summary>
         /// Returns one entry for every requested key, even if not found. A missing value is stored
         /// as null, so the callers' ContainsKey checks always pass and string.Format renders the
-        /// null as empty text.
+        /// null as empty text. A null file name (no server registered) gives no entries at all,
+        /// and the callers show those fields blank.
         /// </summary>
         private Dictionary<string, string> VersionInfoGet(string fileName, params string[] keys)
         {
             int handle;
+
+            if (fileName == null)
+                return new Dictionary<string, string>();
 
             // Determine size of buffer required to hold version information.
             int size = GetFileVersionInfoSize(fileName, out handle);

@@ -27,6 +27,9 @@ namespace DualTest2
             if (filename != string.Empty)
             {
                 LabelData.Clear();
+                // A file not (yet) written, or already read and deleted, leaves the box cleared.
+                if (!File.Exists(filename))
+                    return;
                 Dictionary<string, string> label_map = new Dictionary<string, string>();
                 foreach (string label_data in File.ReadAllLines(filename))
                 {
