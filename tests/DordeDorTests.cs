@@ -16,6 +16,13 @@ public class DordeDorTests : IDisposable
     readonly string log = Path.GetTempFileName();
     readonly RegistryScope reg = new RegistryScope();
 
+    // ObtaRa throws when regsvr32.exe cannot start: the stand-in must be on PATH.
+    static DordeDorTests()
+    {
+        string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
+        Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+    }
+
     public DordeDorTests()
     {
         File.Delete(log);

@@ -147,19 +147,24 @@ namespace DordeDor
       usingZendaNia = (IHRegistry.RegStringGet(USE_STASH_KEY, "1") == "1");
       
       // If the bundled control objects were used, we unregister them, else we just reregister
-      // the previously used control objects from the same path
+      // the previously used control objects from the same path. As in Commit, an empty stash
+      // means no folder is known, so regsvr32 is not run at all.
 
-      if (usingZendaNia)
+      if (controlObjectsFolder != string.Empty)
       {
-        // This unregisters the bundled objects and leaves any earlier library unregistered.
-        UnregisterControlObjects(controlObjectsFolder);
-      }
-      else
-      {
-        ReregisterControlObjects(controlObjectsFolder);
+        if (usingZendaNia)
+        {
+          // This unregisters the bundled objects and leaves any earlier library unregistered.
+          UnregisterControlObjects(controlObjectsFolder);
+        }
+        else
+        {
+          ReregisterControlObjects(controlObjectsFolder);
+        }
       }
 
-      // The stash is cleared whatever the outcome, so a second uninstall uses the defaults.
+      // The stash is cleared once regsvr32 has started for each object (a start failure throws
+      // first and keeps it), so a second uninstall uses the defaults.
       IHRegistry.RegEntryDelete(CO_STASH_KEY);
       IHRegistry.RegEntryDelete(USE_STASH_KEY);
 
@@ -173,7 +178,8 @@ namespace DordeDor
       foreach (string sco in CONTROL_OBJECTS)
       {
         co = Path.Combine(controlObjectsFolder, sco);
-        ProcessExecute("regsvr32.exe", @"/s /u """ + co + @"""");
+        if (!ProcessExecute("regsvr32.exe", @"/s /u """ + co + @""""))
+          throw new InstallException("Unable to start regsvr32.exe for " + co);
       }
 
     }
@@ -186,7 +192,8 @@ namespace DordeDor
       foreach (string sco in CONTROL_OBJECTS)
       {
         co = Path.Combine(controlObjectsFolder, sco);
-        ProcessExecute("regsvr32.exe", @"/s """ + co + @""""); 
+        if (!ProcessExecute("regsvr32.exe", @"/s """ + co + @""""))
+          throw new InstallException("Unable to start regsvr32.exe for " + co);
       }
     }
 
@@ -205,14 +212,14 @@ namespace DordeDor
 
       try
       {
-        Process.Start(startInfo);
+        Process.Start(startInfo)?.Dispose();
         b = true;
       }
       catch
       {
       }
-      // Returns true if the process started, not if registration succeeded. Start failures are
-      // swallowed.
+      // Returns true if the process started, not if registration succeeded. A start failure
+      // returns false, and the callers throw.
       return b;
     }
 
