@@ -84,8 +84,7 @@ namespace GalvoZo
         /// </summary>
         public void GroupNamesSave(string configFolder, string[] groupNames)
         {
-            int groupCount = groupNames.Length;
-            if (groupCount > 0)
+            if (groupNames.Length > 0)
             {
                 string path = Path.Combine(configFolder, "groups.lst");
                 using (StreamWriter sw = File.CreateText(path))
@@ -130,17 +129,16 @@ namespace GalvoZo
                         JArray filters = model["Patterns"] as JArray;
                         foreach (JToken filter in filters)
                         {
-                            string ensemble = (string)filter;
-                            Match matchMan = Regex.Match(modelName, ensemble);
-                            if (matchMan.Success)
+                            string pattern = (string)filter;
+                            Match match = Regex.Match(modelName, pattern);
+                            if (match.Success)
                                 return true;
                         }
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                string errmsg = ex.Message;
             }
             return false;
         }
@@ -341,13 +339,13 @@ namespace GalvoZo
             string errmsg = string.Empty;
             serviceManifest.Clear();
 
-            ManifestTable manifestMgr = new ManifestTable();
-            if (ManifestLoad(path, manifestMgr))
+            ManifestTable manifest = new ManifestTable();
+            if (ManifestLoad(path, manifest))
             {
-                int iTotal = manifestMgr.RecordCount;
+                int iTotal = manifest.RecordCount;
                 for (int keyIndx = 0; keyIndx < iTotal; keyIndx++)
                 {
-                    ManifestRecord record = manifestMgr.RecordGet(keyIndx);
+                    ManifestRecord record = manifest.RecordGet(keyIndx);
                     if (record.ContainsKey("group") == false)
                     {
                         errmsg = "This is an invalid file.";

@@ -66,13 +66,13 @@ namespace GalvoZo
             if (lastEntry > 0)
             {
                 string subkeyPath = path.Substring(0, lastEntry);
-                string subkeyName = path.Substring(lastEntry + 1);
+                string valueName = path.Substring(lastEntry + 1);
                 RegistryKey subkey = SubKeyOpen(hive, subkeyPath, false);
                 if (subkey != null)
                 {
                     // Non-string values such as DWORD come back as null from the cast and leave
                     // defVal in place.
-                    string temp = subkey.GetValue(subkeyName) as string;
+                    string temp = subkey.GetValue(valueName) as string;
                     if (temp != null)
                     {
                         stringValue = temp;

@@ -7,20 +7,17 @@ namespace GalvoZo
     {
         public static bool BoolGet(string path, bool defVal)
         {
-            bool boolValue = DLRegistry.BoolGet(DLRegistry.Hive.HKCU, path, defVal);
-            return boolValue;
+            return DLRegistry.BoolGet(DLRegistry.Hive.HKCU, path, defVal);
         }
 
         public static int IntGet(string path, int defVal)
         {
-            int intValue = DLRegistry.IntGet(DLRegistry.Hive.HKCU, path, defVal);
-            return intValue;
+            return DLRegistry.IntGet(DLRegistry.Hive.HKCU, path, defVal);
         }
 
         public static string StringGet(string path, string defVal)
         {
-            string stringValue = DLRegistry.StringGet(DLRegistry.Hive.HKCU, path, defVal);
-            return stringValue;
+            return DLRegistry.StringGet(DLRegistry.Hive.HKCU, path, defVal);
         }
     }
 }
