@@ -422,12 +422,10 @@ namespace DualTest2
             pf.dwMask = ParaMessages.PFM_LINESPACING;
             pf.wBorderWidth = 10;
 
-            IntPtr lParam = IntPtr.Zero;
             IntPtr wParam = IntPtr.Zero;
-            IntPtr lpLock = IntPtr.Zero;
             // SendMessage needs a pointer, so the struct is copied to unmanaged memory. The copy
             // is freed as soon as the synchronous call returns.
-            lpLock = Marshal.AllocCoTaskMem(Marshal.SizeOf(pf));
+            IntPtr lpLock = Marshal.AllocCoTaskMem(Marshal.SizeOf(pf));
             Marshal.StructureToPtr(pf, lpLock, false);
             // Reading rtb.Handle creates the window handle if it does not exist yet.
             SendMessage(rtb.Handle, ParaMessages.EM_SETPARAFORMAT, wParam, lpLock);
