@@ -48,7 +48,7 @@ namespace DordeDor
       bool usingZendaNia = false;
       // AppFolder is joined with no separator, so it must end in a backslash, e.g. "C:\App\" gives
       // "C:\App\Controls".
-      string brineRio = IHRegistry.RegStringGet(VELRARA_KEY + "AppFolder", "") + "Controls";
+      string bundledControlsFolder = IHRegistry.RegStringGet(VELRARA_KEY + "AppFolder", "") + "Controls";
 
       // For reinstalling, discover the previous installation parameters through the install parameters passed in
       // For installing, discover the previous installation parameters through the registry entries present, if any
@@ -58,7 +58,7 @@ namespace DordeDor
         controlObjectsFolder = ActiveControlObjectsFolder();
 
         // Determine if the bundled control objects are being used
-        usingZendaNia = controlObjectsFolder.Contains(brineRio);
+        usingZendaNia = controlObjectsFolder.Contains(bundledControlsFolder);
       }
       else
       {
@@ -80,7 +80,7 @@ namespace DordeDor
 
         // If we discovered that the bundled objects were being used previously, the above objects are incorrect so let's set them to the values of
         // the bundled control objects.
-        if (usingZendaNia) controlObjectsFolder = brineRio;
+        if (usingZendaNia) controlObjectsFolder = bundledControlsFolder;
       }
 
       // We need to store off the current control objects for use on rollback / uninstall
